@@ -201,10 +201,12 @@ namespace KDF_LM
         /// <summary>
         /// This is the progress callback. The percent must be between 0 and 100 for the progress
         /// bar. Elapsed time is shown as minutes and seconds only, so runs of an hour or more wrap
-        /// around.
+        /// around. A report that arrives once Run is enabled again is dropped: a file processed
+        /// before btnRun_Click reaches its await finishes first, and would be shown as Processing.
         /// </summary>
         private void ShowProgress(int percent)
         {
+            if (btnRun.Enabled) return;
             progressBar1.Value = percent;
             lblStatus.ForeColor = System.Drawing.Color.Black;
             lblStatus.Text = "Processing";
@@ -2648,7 +2650,7 @@ namespace KDF_LM
 
             // Only listed values are accepted. Text typed into the combo box that is not one of
             // these strings leads to the prompt and stops the run.
-            switch (cmbTolerance.SelectedItem?.ToString())
+            switch (cmbTolerance.Text)
             {
                 case "0":
                     dblTolerance = 0.000; strTole = "IE_0";
