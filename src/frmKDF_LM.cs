@@ -1582,7 +1582,8 @@ namespace KDF_LM
 
         /// <summary>
         /// This matches ProcessMainDouble, but every time, intensity and mass value is stored and
-        /// written as float. Double input is narrowed by casting.
+        /// written as float. Double input is narrowed by casting. Unlike it, this checks the token
+        /// before each scan it reads and returns 1, writing nothing, once it is cancelled.
         /// </summary>
         private int ProcessMainFloat(string fileR, string fileW, double[] arydblTGTKDScale, CancellationToken token, IProgress<int> progress)
         {
@@ -1762,6 +1763,12 @@ namespace KDF_LM
                 // read data segment
                 for (int j = 0; j < nc_data_r[iscin].dInt.Length; j++)
                 {
+                    // Once Cancel is confirmed the input is closed and nothing is written.
+                    if (token.IsCancellationRequested)
+                    {
+                        NetCDFInterop.NetCDF.nc_close(ncid_r);
+                        return 1;
+                    }
                     subcount[0] = nc_data_r[iscin].dInt[j];
                     uncount[0] = nc_data_r[ipoc].dInt[j];
 
@@ -2282,7 +2289,8 @@ namespace KDF_LM
                 List<float> intensity_values_tmp_kept = new List<float>();
 
                 // When a threshold is set, peaks above it are added before the mode filters run.
-                // Both lists are appended to, so a peak can be added by both steps.
+                // bolKept marks them, and the mode filters skip them, so each peak is added once.
+                bool[] bolKept = new bool[flt_intensity_values[i].Length];
                 if (bolThreshold)
                 {
                     for (int j = 0; j < flt_intensity_values[i].Length; j++)
@@ -2291,6 +2299,7 @@ namespace KDF_LM
                         {
                             mass_values_tmp_kept.Add(flt_mass_values[i][j]);
                             intensity_values_tmp_kept.Add(flt_intensity_values[i][j]);
+                            bolKept[j] = true;
                         }
                     }
                 }
@@ -2337,7 +2346,7 @@ namespace KDF_LM
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {
-                        if (HomologSeriesFound[j] > 0)
+                        if (HomologSeriesFound[j] > 0 && !bolKept[j])
                         {
                             mass_values_tmp_kept.Add(flt_mass_values[i][j]);
                             intensity_values_tmp_kept.Add(flt_intensity_values[i][j]);
@@ -2348,7 +2357,7 @@ namespace KDF_LM
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {
-                        if (HomologSeriesFound[j] == 0)
+                        if (HomologSeriesFound[j] == 0 && !bolKept[j])
                         {
                             mass_values_tmp_kept.Add(flt_mass_values[i][j]);
                             intensity_values_tmp_kept.Add(flt_intensity_values[i][j]);
@@ -2361,6 +2370,7 @@ namespace KDF_LM
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {
+                        if (bolKept[j]) continue;
                         mass_values_tmp_kept.Add(flt_mass_values[i][j]);
                         intensity_values_tmp_kept.Add(flt_intensity_values[i][j]);
                     }
@@ -2439,6 +2449,7 @@ namespace KDF_LM
                 List<double> mass_values_tmp_kept = new List<double>();
                 List<double> intensity_values_tmp_kept = new List<double>();
 
+                bool[] bolKept = new bool[dbl_intensity_values[i].Length];
                 if (bolThreshold)
                 {
                     for (int j = 0; j < dbl_intensity_values[i].Length; j++)
@@ -2447,6 +2458,7 @@ namespace KDF_LM
                         {
                             mass_values_tmp_kept.Add(dbl_mass_values[i][j]);
                             intensity_values_tmp_kept.Add(dbl_intensity_values[i][j]);
+                            bolKept[j] = true;
                         }
                     }
                 }
@@ -2484,7 +2496,7 @@ namespace KDF_LM
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {
-                        if (HomologSeriesFound[j] > 0)
+                        if (HomologSeriesFound[j] > 0 && !bolKept[j])
                         {
                             mass_values_tmp_kept.Add(dbl_mass_values[i][j]);
                             intensity_values_tmp_kept.Add(dbl_intensity_values[i][j]);
@@ -2495,7 +2507,7 @@ namespace KDF_LM
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {
-                        if (HomologSeriesFound[j] == 0)
+                        if (HomologSeriesFound[j] == 0 && !bolKept[j])
                         {
                             mass_values_tmp_kept.Add(dbl_mass_values[i][j]);
                             intensity_values_tmp_kept.Add(dbl_intensity_values[i][j]);
@@ -2506,6 +2518,7 @@ namespace KDF_LM
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {
+                        if (bolKept[j]) continue;
                         mass_values_tmp_kept.Add(dbl_mass_values[i][j]);
                         intensity_values_tmp_kept.Add(dbl_intensity_values[i][j]);
                     }
@@ -2920,15 +2933,18 @@ namespace KDF_LM
                 });
 
                 res.Add(resultFlag);
+                if (resultFlag == 1) break;
             }
 
             // Only the first file's result decides whether the status shows Completed and the
-            // buttons are enabled again.
-            if (res.Count > 0 && res[0] == 0)
+            // buttons are enabled again. A cancelled file (1) stops the list, and the buttons are
+            // enabled again with the list kept.
+            bool canceled = res.Contains(1);
+            if (canceled || (res.Count > 0 && res[0] == 0))
             {
                 lblStatus.ForeColor = System.Drawing.Color.Blue;
-                lblStatus.Text = "Completed!";
-                txbInput.Text = "";
+                lblStatus.Text = canceled ? "Canceled!" : "Completed!";
+                if (!canceled) txbInput.Text = "";
 
                 btnRun.Enabled = true;
                 btnInput.Enabled = true;

@@ -169,6 +169,45 @@ namespace KDF_LM.Tests
             Assert.Equal(new[] { "bad.cdf", "bad.cdl" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
         }
 
+        [Fact]
+        public void ThresholdRunKeepsEachPeakOnce()
+        {
+            Get<CheckBox>("chbThreshold").Checked = true;
+            Get<TextBox>("txbThreshold").Text = "300";
+            Run(MakeCdf("th.cdf", Scans));
+
+            var output = Read(Path.Combine(dir, "th CH2 Extracted IE_0.03 TH_300.cdf"));
+            int[] index = output["scan_index"].dInt, count = output["point_count"].dInt;
+            var scans = Enumerable.Range(0, 3).Select(s => output["mass_values"].dSingle.Skip(index[s]).Take(count[s]).OrderBy(m => m)).ToArray();
+            Assert.Equal(new[] { 100f, 142.1722f }, scans[0]);
+            Assert.Equal(new[] { 142.1722f, 156.1878f }, scans[1]);
+            Assert.Equal(new[] { 73f }, scans[2]);
+            Assert.Equal(new[] { 700f, 500f, 1000f }, output["total_intensity"].dSingle);
+        }
+
+        [Theory]
+        [InlineData(DialogResult.No, "Completed!", true)]
+        [InlineData(DialogResult.Yes, "Canceled!", false)]
+        public void CancelStopsTheRunOnlyWhenConfirmed(DialogResult answer, string status, bool written)
+        {
+            var scans = Enumerable.Range(0, 20000).Select(s => new[] { 100.0 + s % 50, 10, 142.1722, 20, 73, 30 }).ToArray();
+            string input = MakeCdf("big.cdf", scans) + "\r\n" + MakeCdf("next.cdf", Scans);
+
+            var shown = Dialogs(() =>
+            {
+                Get<TextBox>("txbInput").Text = input + "\r\n";
+                Get<Button>("btnRun").PerformClick();
+                Get<Button>("btnCancel").PerformClick();
+                Wait();
+            }, Reply(answer));
+
+            Assert.Equal(new[] { "Are you sure you want to cancel this operation?" }, shown);
+            Assert.Equal(status, Status());
+            Assert.Equal(written, File.Exists(Path.Combine(dir, "big CCl2 Extracted IE_0.03 .cdf")));
+            Assert.Equal(written, File.Exists(Path.Combine(dir, "next CCl2 Extracted IE_0.03 .cdf")));
+            Assert.True(Get<Button>("btnRun").Enabled && Get<Button>("btnInput").Enabled && !Get<Button>("btnCancel").Enabled);
+        }
+
         private T Get<T>(string name) where T : Control
         {
             return (T)form.Controls.Find(name, true)[0];
