@@ -1583,7 +1583,8 @@ namespace KDF_LM
         /// <summary>
         /// This matches ProcessMainDouble, but every time, intensity and mass value is stored and
         /// written as float. Double input is narrowed by casting. Unlike it, this checks the token
-        /// before each scan it reads and returns 1, writing nothing, once it is cancelled.
+        /// before each scan it reads and before it writes, and returns 1, writing nothing, once it
+        /// is cancelled.
         /// </summary>
         private int ProcessMainFloat(string fileR, string fileW, double[] arydblTGTKDScale, CancellationToken token, IProgress<int> progress)
         {
@@ -1808,7 +1809,6 @@ namespace KDF_LM
                                 break;
                         }
                         mass_values_tmp.Add(mzs_tmp);
-                        progress.Report(20);
 
                         float[] ints_tmp = null;
                         datatype = var_r[iiv].ncType;
@@ -1839,7 +1839,6 @@ namespace KDF_LM
                         }
 
                         intensity_values_tmp.Add(ints_tmp);
-                        progress.Report(30);
                     }
                     else
                     {
@@ -1847,6 +1846,9 @@ namespace KDF_LM
                         intensity_values_tmp.Add(intpro);
                     }
                 }
+                // Reported once a segment: a report per scan floods the UI thread, which then
+                // answers no click (Cancel among them) until the run is over.
+                progress.Report(30);
             }
 
 
@@ -1866,6 +1868,7 @@ namespace KDF_LM
 
             KendrickMassProcess(ref actual_scan_number, ref scan_acquisition_time, ref total_intensity, ref scan_index, ref point_count, ref mass_values, ref intensity_values, arydblTGTKDScale);
             progress.Report(70);
+            if (token.IsCancellationRequested) return 1;
 
             // 2^29
             int sizeMax = (int)Truncate(536870912.0);
