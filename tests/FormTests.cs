@@ -44,7 +44,6 @@ namespace KDF_LM.Tests
 
         public void Dispose()
         {
-            pump.Run();
             form.Dispose();
             Directory.Delete(dir, true);
         }
