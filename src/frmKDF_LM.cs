@@ -2368,8 +2368,9 @@ namespace KDF_LM
                     }
                 }
                 // Find mode keeps a scan only when every peak in it matched at least one factor.
-                // The scan is then copied whole, otherwise nothing from it is kept.
-                if (bolFindMode && HomologSeriesFound.Min() > 0)
+                // The scan is then copied whole, otherwise nothing from it is kept. A scan with no
+                // peaks is kept empty.
+                if (bolFindMode && HomologSeriesFound.All(c => c > 0))
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {
@@ -2517,7 +2518,7 @@ namespace KDF_LM
                         }
                     }
                 }
-                if (bolFindMode && HomologSeriesFound.Min() > 0)
+                if (bolFindMode && HomologSeriesFound.All(c => c > 0))
                 {
                     for (int j = 0; j < HomologSeriesFound.Length; j++)
                     {

@@ -100,21 +100,22 @@ namespace KDF_LM.Tests
         }
 
         [Theory]
-        [InlineData("rdbExtract", "Extracted", new[] { 1, 2, 0 }, new[] { 142.1722, 142.1722, 156.1878 })]
-        [InlineData("rdbErase", "Erased", new[] { 2, 0, 2 }, new[] { 100, 149.0233, 73, 149.0233 })]
-        [InlineData("rdbFind", "Found", new[] { 0, 2, 0 }, new[] { 142.1722, 156.1878 })]
+        [InlineData("rdbExtract", "Extracted", new[] { 1, 2, 0, 0 }, new[] { 142.1722, 142.1722, 156.1878 })]
+        [InlineData("rdbErase", "Erased", new[] { 2, 0, 2, 0 }, new[] { 100, 149.0233, 73, 149.0233 })]
+        [InlineData("rdbFind", "Found", new[] { 0, 2, 0, 0 }, new[] { 142.1722, 156.1878 })]
         public void RunKeepsThePeaksTheModeSelects(string mode, string modeName, int[] pointCount, double[] masses)
         {
-            Run(MakeCdf("run.cdf", Scans), mode);
+            // The last scan has no peaks and is written as an empty scan in every mode.
+            Run(MakeCdf("run.cdf", Scans.Concat(new[] { new double[0] }).ToArray()), mode);
 
             Assert.Equal("Completed!", Status());
             Assert.Equal("", Get<TextBox>("txbInput").Text);
             var output = Read(Path.Combine(dir, "run CH2 " + modeName + " IE_0.03 .cdf"));
             Assert.Equal(pointCount, output["point_count"].dInt);
-            Assert.Equal(new[] { 0, pointCount[0], pointCount[0] + pointCount[1] }, output["scan_index"].dInt);
+            Assert.Equal(new[] { 0, pointCount[0], pointCount[0] + pointCount[1], pointCount[0] + pointCount[1] + pointCount[2] }, output["scan_index"].dInt);
             Assert.Equal(masses.Select(m => (float)m), output["mass_values"].dSingle);
             float[] intensities = output["intensity_values"].dSingle;
-            Assert.Equal(Enumerable.Range(0, 3).Select(s => intensities.Skip(output["scan_index"].dInt[s]).Take(pointCount[s]).Sum()), output["total_intensity"].dSingle);
+            Assert.Equal(Enumerable.Range(0, 4).Select(s => intensities.Skip(output["scan_index"].dInt[s]).Take(pointCount[s]).Sum()), output["total_intensity"].dSingle);
         }
 
         [Fact]
