@@ -1584,7 +1584,7 @@ namespace KDF_LM
         /// This matches ProcessMainDouble, but every time, intensity and mass value is stored and
         /// written as float. Double input is narrowed by casting. Unlike it, this checks the token
         /// before each scan it reads and before it writes, and returns 1, writing nothing, once it
-        /// is cancelled.
+        /// is cancelled. KendrickMassProcess stops at the next scan once _cts is cancelled.
         /// </summary>
         private int ProcessMainFloat(string fileR, string fileW, double[] arydblTGTKDScale, CancellationToken token, IProgress<int> progress)
         {
@@ -2286,7 +2286,9 @@ namespace KDF_LM
             List<float[]> mz_values_tmp_kept = new List<float[]>();
             List<float[]> int_values_tmp_kept = new List<float[]>();
 
-            for (int i = 0; i < flt_intensity_values.Length; i++)
+            // The loop stops once Cancel is confirmed for the running file (_cts). The caller then
+            // sees the token cancelled and writes nothing.
+            for (int i = 0; i < flt_intensity_values.Length && !_cts.IsCancellationRequested; i++)
             {
                 List<float> mass_values_tmp_kept = new List<float>();
                 List<float> intensity_values_tmp_kept = new List<float>();
@@ -2448,7 +2450,7 @@ namespace KDF_LM
             List<double[]> mz_values_tmp_kept = new List<double[]>();
             List<double[]> int_values_tmp_kept = new List<double[]>();
 
-            for (int i = 0; i < dbl_intensity_values.Length; i++)
+            for (int i = 0; i < dbl_intensity_values.Length && !_cts.IsCancellationRequested; i++)
             {
                 List<double> mass_values_tmp_kept = new List<double>();
                 List<double> intensity_values_tmp_kept = new List<double>();
