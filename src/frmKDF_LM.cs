@@ -515,6 +515,7 @@ namespace KDF_LM
 
                     maxScanSize = 0;
                     curScanSize = 0;
+                    i--;
                 }
             }
 
@@ -763,7 +764,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 1].dSingle, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 1].dSingle[p] = scan_acquisition_time[refsize + p];
@@ -775,7 +776,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<int>(ref nc_data_w[(i * 6) + 2].dInt, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 2].dInt[p] = scan_index[refsize + p];
@@ -787,7 +788,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<int>(ref nc_data_w[(i * 6) + 3].dInt, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 3].dInt[p] = point_count[refsize + p];
@@ -799,7 +800,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 4].dSingle, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 4].dSingle[p] = total_intensity[refsize + p];
@@ -811,7 +812,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 5].dSingle, unipoint[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 int num = 0;
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
@@ -831,7 +832,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 6].dSingle, unipoint[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 int num = 0;
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
@@ -1195,9 +1196,9 @@ namespace KDF_LM
 
                     maxScanSize = 0;
                     curScanSize = 0;
-                    // Stepping the index back makes the loop re-examine this position in the next
-                    // segment after the counters are reset.
-                    i--;
+                    // Stepping the index back two makes the loop start the next segment with the
+                    // scan that was taken off.
+                    i -= 2;
                 }
             }
 
@@ -1453,7 +1454,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<double>(ref nc_data_w[(i * 6) + 1].dDouble, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 1].dDouble[p] = scan_acquisition_time[refsize + p];
@@ -1465,7 +1466,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<int>(ref nc_data_w[(i * 6) + 2].dInt, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 2].dInt[p] = scan_index[refsize + p];
@@ -1477,7 +1478,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<int>(ref nc_data_w[(i * 6) + 3].dInt, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 3].dInt[p] = point_count[refsize + p];
@@ -1489,7 +1490,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<double>(ref nc_data_w[(i * 6) + 4].dDouble, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 4].dDouble[p] = total_intensity[refsize + p];
@@ -1501,7 +1502,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<double>(ref nc_data_w[(i * 6) + 5].dDouble, unipoint[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 int num = 0;
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
@@ -1518,7 +1519,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<double>(ref nc_data_w[(i * 6) + 6].dDouble, unipoint[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 int num = 0;
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
@@ -1891,7 +1892,7 @@ namespace KDF_LM
 
                     maxScanSize = 0;
                     curScanSize = 0;
-                    i--;
+                    i -= 2;
                 }
             }
 
@@ -2146,7 +2147,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 1].dSingle, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 1].dSingle[p] = scan_acquisition_time[refsize + p];
@@ -2158,7 +2159,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<int>(ref nc_data_w[(i * 6) + 2].dInt, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 2].dInt[p] = scan_index[refsize + p];
@@ -2170,7 +2171,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<int>(ref nc_data_w[(i * 6) + 3].dInt, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 3].dInt[p] = point_count[refsize + p];
@@ -2182,7 +2183,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 4].dSingle, uniscan[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
                                     nc_data_w[(i * 6) + 4].dSingle[p] = total_intensity[refsize + p];
@@ -2194,7 +2195,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 5].dSingle, unipoint[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 int num = 0;
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
@@ -2211,7 +2212,7 @@ namespace KDF_LM
                             {
                                 Array.Resize<float>(ref nc_data_w[(i * 6) + 6].dSingle, unipoint[i]);
                                 if (i == 0) refsize = 0;
-                                else refsize = uniscan[i - 1];
+                                else refsize = uniscan.Take(i).Sum();
                                 int num = 0;
                                 for (int p = 0; p < uniscan[i]; p++)
                                 {
