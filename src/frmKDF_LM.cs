@@ -2934,23 +2934,31 @@ namespace KDF_LM
 
                 int resultFlag = 1;
                 // 064bit netCDF
-                resultFlag = await Task.Run(() =>
+                try
                 {
-                    return ProcessMainFloat(tmpFileName_r[i], ncFileName_w, arydblKDScale, token, prog);
-                });
+                    resultFlag = await Task.Run(() =>
+                    {
+                        return ProcessMainFloat(tmpFileName_r[i], ncFileName_w, arydblKDScale, token, prog);
+                    });
+                }
+                catch (Exception ex)
+                {
+                    // A file that fails stops the list as a cancelled one does, and its error is shown.
+                    MessageBox.Show(ex.Message);
+                }
 
                 res.Add(resultFlag);
                 if (resultFlag == 1) break;
             }
 
             // Only the first file's result decides whether the status shows Completed and the
-            // buttons are enabled again. A cancelled file (1) stops the list, and the buttons are
-            // enabled again with the list kept.
+            // buttons are enabled again. A cancelled or failed file (1) stops the list, and the
+            // buttons are enabled again with the list kept.
             bool canceled = res.Contains(1);
             if (canceled || (res.Count > 0 && res[0] == 0))
             {
                 lblStatus.ForeColor = System.Drawing.Color.Blue;
-                lblStatus.Text = canceled ? "Canceled!" : "Completed!";
+                lblStatus.Text = canceled ? (_cts.IsCancellationRequested ? "Canceled!" : "Error!") : "Completed!";
                 if (!canceled) txbInput.Text = "";
 
                 btnRun.Enabled = true;

@@ -208,6 +208,19 @@ namespace KDF_LM.Tests
             Assert.True(Get<Button>("btnRun").Enabled && Get<Button>("btnInput").Enabled && !Get<Button>("btnCancel").Enabled);
         }
 
+        [Fact]
+        public void RunShowsWhyAFileFailedAndStopsTheList()
+        {
+            string missing = Path.Combine(dir, "missing.cdf"), input = missing + "\r\n" + MakeCdf("next.cdf", Scans);
+
+            var shown = Dialogs(() => Run(input), Reply(DialogResult.OK));
+
+            Assert.Equal(new[] { "Error while opening Netcdf file for data input " + missing }, shown);
+            Assert.Equal("Error!", Status());
+            Assert.False(File.Exists(Path.Combine(dir, "next CH2 Extracted IE_0.03 .cdf")));
+            Assert.True(Get<Button>("btnRun").Enabled && Get<Button>("btnInput").Enabled && !Get<Button>("btnCancel").Enabled);
+        }
+
         private T Get<T>(string name) where T : Control
         {
             return (T)form.Controls.Find(name, true)[0];
@@ -230,8 +243,10 @@ namespace KDF_LM.Tests
 
         private void Wait()
         {
+            var waited = Stopwatch.StartNew();
             do
             {
+                Assert.True(waited.Elapsed < TimeSpan.FromMinutes(1), "The run did not end.");
                 Application.DoEvents();
                 Thread.Sleep(5);
                 pump.Run();
