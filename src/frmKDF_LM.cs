@@ -879,6 +879,7 @@ namespace KDF_LM
                 // exception and leaves the output file partly written.
                 if (NetCDF.NetCDF.writeVariable(fileW, ncid, ref nc_header_w.Vars[i], ref nc_data_w[i]) != 0)
                 {
+                    NetCDFInterop.NetCDF.nc_close(ncid);
                     throw new Exception("Error while wrighting variable (" + nc_header_w.Vars[i].name + ") in Netcdf file " + fileW);
                 }
             }
@@ -1569,6 +1570,7 @@ namespace KDF_LM
             {
                 if (NetCDF.NetCDF.writeVariable(fileW, ncid, ref nc_header_w.Vars[i], ref nc_data_w[i]) != 0)
                 {
+                    NetCDFInterop.NetCDF.nc_close(ncid);
                     throw new Exception("Error while wrighting variable (" + nc_header_w.Vars[i].name + ") in Netcdf file " + fileW);
                 }
             }
@@ -2263,6 +2265,7 @@ namespace KDF_LM
             {
                 if (NetCDF.NetCDF.writeVariable(fileW, ncid, ref nc_header_w.Vars[i], ref nc_data_w[i]) != 0)
                 {
+                    NetCDFInterop.NetCDF.nc_close(ncid);
                     throw new Exception("Error while wrighting variable (" + nc_header_w.Vars[i].name + ") in Netcdf file " + fileW);
                 }
             }
