@@ -2957,12 +2957,12 @@ namespace KDF_LM
             // Only the first file's result decides whether the status shows Completed and the
             // buttons are enabled again. A cancelled or failed file (1) stops the list, and the
             // buttons are enabled again with the list kept.
-            bool canceled = res.Contains(1);
-            if (canceled || (res.Count > 0 && res[0] == 0))
+            bool stopped = res.Contains(1);
+            if (stopped || (res.Count > 0 && res[0] == 0))
             {
                 lblStatus.ForeColor = System.Drawing.Color.Blue;
-                lblStatus.Text = canceled ? (_cts.IsCancellationRequested ? "Canceled!" : "Error!") : "Completed!";
-                if (!canceled) txbInput.Text = "";
+                lblStatus.Text = stopped ? (_cts.IsCancellationRequested ? "Canceled!" : "Error!") : "Completed!";
+                if (!stopped) txbInput.Text = "";
 
                 btnRun.Enabled = true;
                 btnInput.Enabled = true;
