@@ -1174,7 +1174,7 @@ namespace KDF_LM
             progress.Report(70);
 
             // 2^29
-            int sizeMax = (int)Truncate(536870912.0);
+            int sizeMax = 536870912;
             int maxScanSize = 0, curScanSize = 0, calSeg = 0;
             List<int> uniscan = new List<int>();
             List<int> unipoint = new List<int>();
@@ -1874,7 +1874,7 @@ namespace KDF_LM
             if (token.IsCancellationRequested) return 1;
 
             // 2^29
-            int sizeMax = (int)Truncate(536870912.0);
+            int sizeMax = 536870912;
             int maxScanSize = 0, curScanSize = 0, calSeg = 0;
             List<int> uniscan = new List<int>();
             List<int> unipoint = new List<int>();
