@@ -545,7 +545,7 @@ namespace KDF_LM
             nc_header_w.nbAttribs = att_r.Length;
             for (int k = 0; k < nc_header_w.nbAttribs; k++)
             {
-                NetCDF.NetCDF.writeAttribute(fileW, ncid, -1, ref nc_header_w.Attribs[k]);
+                NetCDF.NetCDF.writeAttribute(fileW, ncid, NetCDFInterop.NetCDF.NC_GLOBAL, ref nc_header_w.Attribs[k]);
             }
 
             // There are two dimensions per segment. Segment 0 uses the plain names, and later
@@ -1243,7 +1243,7 @@ namespace KDF_LM
             nc_header_w.nbAttribs = att_r.Length;
             for (int i = 0; i < nc_header_w.nbAttribs; i++)
             {
-                NetCDF.NetCDF.writeAttribute(fileW, ncid, -1, ref nc_header_w.Attribs[i]);
+                NetCDF.NetCDF.writeAttribute(fileW, ncid, NetCDFInterop.NetCDF.NC_GLOBAL, ref nc_header_w.Attribs[i]);
             }
 
             Array.Resize<NetCDF.NetCDF.NcDimension>(ref dim_w, 2 * numDataSeg);
@@ -1936,7 +1936,7 @@ namespace KDF_LM
             nc_header_w.nbAttribs = att_r.Length;
             for (int i = 0; i < nc_header_w.nbAttribs; i++)
             {
-                NetCDF.NetCDF.writeAttribute(fileW, ncid, -1, ref nc_header_w.Attribs[i]);
+                NetCDF.NetCDF.writeAttribute(fileW, ncid, NetCDFInterop.NetCDF.NC_GLOBAL, ref nc_header_w.Attribs[i]);
             }
 
             Array.Resize<NetCDF.NetCDF.NcDimension>(ref dim_w, 2 * numDataSeg);
