@@ -1068,7 +1068,7 @@ namespace KDF_LM
                 // sumpr is the total number of points across all segments read so far. It is the
                 // upper bound for valid start offsets in the check below.
                 int sumpr = point_count.Sum();
-                double[] intpro = { };
+                double[] emptyScan = { };
                 progress.Report(10);
 
                 // read data segment
@@ -1149,8 +1149,8 @@ namespace KDF_LM
                     }
                     else
                     {
-                        mass_values_tmp.Add(intpro);
-                        intensity_values_tmp.Add(intpro);
+                        mass_values_tmp.Add(emptyScan);
+                        intensity_values_tmp.Add(emptyScan);
                     }
                 }
             }
@@ -1761,7 +1761,7 @@ namespace KDF_LM
 
 
                 int sumpr = point_count.Sum();
-                float[] intpro = { };
+                float[] emptyScan = { };
                 progress.Report(10);
 
                 // read data segment
@@ -1845,8 +1845,8 @@ namespace KDF_LM
                     }
                     else
                     {
-                        mass_values_tmp.Add(intpro);
-                        intensity_values_tmp.Add(intpro);
+                        mass_values_tmp.Add(emptyScan);
+                        intensity_values_tmp.Add(emptyScan);
                     }
                 }
                 // Reported once a segment: a report per scan floods the UI thread, which then
