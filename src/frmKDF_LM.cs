@@ -2781,7 +2781,7 @@ namespace KDF_LM
                 if (int.TryParse(txbThreshold.Text, out threshold))
                 {
                     bolThreshold = true;
-                    intThreshold = int.Parse(txbThreshold.Text);
+                    intThreshold = threshold;
                     strTH = "TH_" + txbThreshold.Text;
                 }
                 else
